@@ -84,7 +84,6 @@ namespace Yukarinette.Distribution.Plugin {
           judgeDataList.Clear();
           System.IO.StreamReader sr = null;
           try {
-            dtUpdate = oldUpdate;
             sr = new StreamReader(Data.CSVFile, Encoding.GetEncoding("Shift_JIS"));
             while (sr.EndOfStream == false) {
               List<string> csvLine = sr.ReadLine().Replace(@"""", "").Split(',').ToList();
@@ -103,10 +102,10 @@ namespace Yukarinette.Distribution.Plugin {
                 dataList.Speed = Data.Speed;
                 dataList.Accent = Data.Accent;
                 dataList.Volume = Data.Volume;
-                float.TryParse(csvLine[3], out dataList.Pitch);
-                float.TryParse(csvLine[4], out dataList.Speed);
-                float.TryParse(csvLine[5], out dataList.Accent);
-                float.TryParse(csvLine[6], out dataList.Volume);
+                if (float.TryParse(csvLine[3], out dataList.Pitch) == false) dataList.Pitch = Data.Pitch;
+                if (float.TryParse(csvLine[4], out dataList.Speed) == false) dataList.Speed = Data.Speed;
+                if (float.TryParse(csvLine[5], out dataList.Accent) == false) dataList.Accent = Data.Accent;
+                if (float.TryParse(csvLine[6], out dataList.Volume) == false) dataList.Volume = Data.Volume;
                 judgeDataList.Add(dataList);
               }
             }
@@ -134,7 +133,6 @@ namespace Yukarinette.Distribution.Plugin {
           DicDataList.Clear();
           System.IO.StreamReader sr = null;
           try {
-            dtDicUpdate = oldDicUpdate;
             sr = new StreamReader(Data.DicFile, Encoding.GetEncoding("Shift_JIS"));
             while (sr.EndOfStream == false) {
               List<string> csvLine = sr.ReadLine().Replace(@"""", "").Split(',').ToList();
