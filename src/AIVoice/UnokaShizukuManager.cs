@@ -232,9 +232,9 @@ namespace Yukarinette.Distribution.Plugin {
         }
 
         //起動している場合はHTTP経由で読み上げを行う
-        if (Process.GetProcessesByName(Environment.Is64BitProcess ? "PlayEngine64" : "PlayEngine").Length > 0) {
+        if (Process.GetProcessesByName(Path.GetFileNameWithoutExtension(pname)).Length > 0) {
           using (var request = new System.Net.Http.HttpRequestMessage()) {
-            int port = Environment.Is64BitProcess ? 35741 : 35740;
+            int port = ffalder == "PE64" ? 35741 : 35740;
             string jsondata = String.Format("http://127.0.0.1:{0}/api/play?file={1}", port, temppath);
             request.Method = System.Net.Http.HttpMethod.Get;
             request.RequestUri = new System.Uri(jsondata);
