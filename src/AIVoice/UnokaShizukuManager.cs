@@ -156,11 +156,11 @@ namespace Yukarinette.Distribution.Plugin {
       }
 
       //デフォルト設定
-      string _version = Data.VoicePreset;
-      float _rateVolume = Data.Speed;
-      float _rateSpeed = Data.Pitch;
-      float _rateSoundPitch = Data.Accent;
-      float _rateMiddlePitch = Data.Volume;
+      string _preset = Data.VoicePreset;
+      float _rateSpeed = Data.Speed;
+      float _ratePitch = Data.Pitch;
+      float _rateAccent = Data.Accent;
+      float _rateVolume = Data.Volume;
       string[] SetEngineList = _LibraryName.Split('/');
       bool _NoSettings = Data.NoSettings;
       string tempText = text;
@@ -176,11 +176,11 @@ namespace Yukarinette.Distribution.Plugin {
             if ((csv.RunMode == 1 && tempText == csv.Keyword.TrimStart().TrimEnd())
               || (csv.RunMode == 2 && tempText.IndexOf(csv.Keyword) >= 0)) {
               if (string.IsNullOrEmpty(csv.Preset) == false && csv.Preset.IndexOf(SetEngineList[1]) == 0)
-		_version = csv.Preset;
-              _rateVolume = csv.Speed;
-              _rateSpeed = csv.Pitch;
-              _rateSoundPitch = csv.Accent;
-              _rateMiddlePitch = csv.Volume;
+		_preset = csv.Preset;
+              _rateSpeed = csv.Speed;
+              _ratePitch = csv.Pitch;
+              _rateAccent = csv.Accent;
+              _rateVolume = csv.Volume;
 
               YukarinetteLogger.Instance.Debug($"[INFO] 最終判断({lineno}行): 認識文字＝{text}");
               break;
@@ -209,15 +209,15 @@ namespace Yukarinette.Distribution.Plugin {
         //(.json)ファイルを書いて設定ファイルの代わりにする
         var temppath = System.IO.Path.GetTempFileName();
         Dictionary<string, object> data = new Dictionary<string, object>();
-        data["Speed"] = _rateVolume; //速度
-        data["Pitch"] = _rateSpeed; //高さ
-        data["Accent"] = _rateSoundPitch; //抑揚
-        data["Volume"] = _rateMiddlePitch;//音量
+        data["Speed"] = _rateSpeed; //速度
+        data["Pitch"] = _ratePitch; //高さ
+        data["Accent"] = _rateAccent; //抑揚
+        data["Volume"] = _rateVolume;//音量
         data["NoSettings"] = _NoSettings;
         data["Text"] = text;//読み上げさせる文字列
         data["Engine1"] = SetEngineList[1];//Engine Library
         data["Engine2"] = SetEngineList[0];//Engine
-        if (string.IsNullOrEmpty(_version) == false) data["Engine1"] = _version;//最終判定で入れたものがあれば入れなおす
+        if (string.IsNullOrEmpty(_preset) == false) data["Engine1"] = _preset;//最終判定で入れたものがあれば入れなおす
         using (var sw = new System.IO.StreamWriter(temppath, false, Encoding.UTF8)) {
           sw.Write(Newtonsoft.Json.JsonConvert.SerializeObject(data));
           sw.Close();
