@@ -223,21 +223,21 @@ namespace Yukarinette.Distribution.Plugin {
           sw.Close();
         }
 
-        string ffalder = "PE";
+        string folder = "PE";
         string pname = "PlayEngine.exe";
         if ((from item in LibraryNames where item.EngineName == (string)data["Engine2"] && item.LibraryName == (string)data["Engine1"] select item.Is64BitProcess).Count()
             > 0 && (from item in LibraryNames where item.EngineName == (string)data["Engine2"] && item.LibraryName == (string)data["Engine1"] select item.Is64BitProcess).First() || System.Environment.Is64BitProcess) {
-          ffalder = "PE64";
+          folder = "PE64";
           pname = "PlayEngine64.exe";
         }
 
         //起動している場合はHTTP経由で読み上げを行う
         if (Process.GetProcessesByName(Path.GetFileNameWithoutExtension(pname)).Length > 0) {
           using (var request = new System.Net.Http.HttpRequestMessage()) {
-            int port = ffalder == "PE64" ? 35741 : 35740;
-            string jsondata = String.Format("http://127.0.0.1:{0}/api/play?file={1}", port, temppath);
+            int port = folder == "PE64" ? 35741 : 35740;
+            string url = String.Format("http://127.0.0.1:{0}/api/play?file={1}", port, temppath);
             request.Method = System.Net.Http.HttpMethod.Get;
-            request.RequestUri = new System.Uri(jsondata);
+            request.RequestUri = new System.Uri(url);
             var response = netclient.SendAsync(request, System.Net.Http.HttpCompletionOption.ResponseHeadersRead).GetAwaiter().GetResult();
             var recstr = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
           }
@@ -245,7 +245,7 @@ namespace Yukarinette.Distribution.Plugin {
         else {
           //プロセス開始
           ProcessStartInfo psi = new ProcessStartInfo() {
-            FileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), ffalder, pname),
+            FileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), folder, pname),
             Arguments = "" + temppath,
             CreateNoWindow = true,
             UseShellExecute = true,
