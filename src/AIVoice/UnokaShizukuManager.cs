@@ -239,14 +239,14 @@ namespace Yukarinette.Distribution.Plugin {
             request.Method = System.Net.Http.HttpMethod.Get;
             request.RequestUri = new System.Uri(url);
             var response = netclient.SendAsync(request, System.Net.Http.HttpCompletionOption.ResponseHeadersRead).GetAwaiter().GetResult();
-            var recstr = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
           }
         }
         else {
           //プロセス開始
           ProcessStartInfo psi = new ProcessStartInfo() {
             FileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), folder, pname),
-            Arguments = "" + temppath,
+            Arguments = temppath,
             CreateNoWindow = true,
             UseShellExecute = true,
             WorkingDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location),
